@@ -1,0 +1,9 @@
+namespace TELTATRO.CatapultResponsiveLayoutKit {
+	public enum GridProperties {
+		CellWidth,
+		CellOffset,
+		CellCentered,
+
+		GutterWidth
+	}
+}

@@ -5,8 +5,6 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
   using TELTATRO.XmlKit;
   using TELTATRO.XmlTextApi;
   using TELTATRO.XmlTextKit;
-  using TELTATRO.CoreKit.CSS;
-  using TELTATRO.AppKit.Web;
 
   internal abstract class S : StringManager {
   #region StringManager interface

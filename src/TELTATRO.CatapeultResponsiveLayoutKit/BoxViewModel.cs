@@ -854,7 +854,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
 
       var cmd = new CommandContext();
       
-      if (string.Equals(cc.Command.DefaultArgument.ToString(), "web", StringComparison.InvariantCultureIgnoreCase))
+      if (string.Equals(cc.Command.DefaultArgument.ToString(), LayoutMode.Desktop.ToString(), StringComparison.InvariantCultureIgnoreCase))
       {
         cmd.Command = new ViewLayoutWebCommand();
       }

@@ -24,6 +24,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
         public static string CellStyle = S.Get(56, "Cell Style");
         public static string Settings = S.Get(57, "Settings");
         public static string Edit = S.Get(77, "Edit");
+        public static string CellCentered = S.Get(76, "Centered");
         public static string AutoSave = S.Get(58, "Auto-save Stylesheet");
         public static string SelectedRowStyle = S.Get(59, "Selected Row Style: {0}");
         public static string ResponsiveQuickHelp = S.Get(60, "To start creating a responsive layout: (1) Select an existing style from the drop-down, or click New Style to create one; (2) Place your cursor in the topic when you want to create the layout; (3) In this window pane, click Insert Row.\n\nYou can use the other buttons and fields in this window pane to add and move cells, change cell widths, and add margins. For more about this window pane and creating responsive layouts, click the Help icon.");

@@ -46,6 +46,16 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
       }
     }
 
+    // Routes the command in the button's Tag from the pane, asking whether it is enabled first.
+    private void CommandButton_Click(object sender, RoutedEventArgs e) {
+      var cc = new CommandContext { Command = (Command)((Button)sender).Tag, FirstResponder = this, InUpdate = true };
+
+      if (CommandRouter.TryInvoke(cc) && cc.Enabled) {
+        cc.InUpdate = false;
+        CommandRouter.TryInvoke(cc);
+      }
+    }
+
     private void RefreshDataContext(BoxView bv) {
       BoxViewModel bvm = null;
 

@@ -211,6 +211,7 @@ namespace TELTATRO.CssKit
     public class CssStylesheet
     {
         internal readonly List<CssRulesetItem> AllRules = new List<CssRulesetItem>();
+        private readonly List<string> _statements = new List<string>();
 
         public IUrl SourceUrl { get; private set; }
 
@@ -218,6 +219,7 @@ namespace TELTATRO.CssKit
         {
             SourceUrl = url;
             AllRules.Clear();
+            _statements.Clear();
             if (!File.Exists(url.ToString()))
             {
                 return false;
@@ -225,11 +227,15 @@ namespace TELTATRO.CssKit
 
             string medium = null, comment = null;
             foreach (Match m in Regex.Matches(File.ReadAllText(url.ToString()),
-                @"\s*(?:/\*(?<c>[\s\S]*?)\*/|@media\s+(?<m>[^{]+?)\s*\{|(?<e>\})|(?<s>[^{}]+?)\s*\{(?<b>[^}]*)\})"))
+                @"\s*(?:/\*(?<c>[\s\S]*?)\*/|(?<a>@[^{};]+;)|@media\s+(?<m>[^{]+?)\s*\{|(?<e>\})|(?<s>[^{}]+?)\s*\{(?<b>[^}]*)\})"))
             {
                 if (m.Groups["c"].Success)
                 {
                     comment = m.Groups["c"].Value.Trim();
+                }
+                else if (m.Groups["a"].Success)
+                {
+                    _statements.Add(m.Groups["a"].Value);
                 }
                 else if (m.Groups["m"].Success || m.Groups["e"].Success)
                 {
@@ -257,6 +263,7 @@ namespace TELTATRO.CssKit
         internal void Save()
         {
             var sb = new StringBuilder();
+            _statements.ForEach(statement => sb.AppendLine(statement));
             foreach (var medium in AllRules.GroupBy(r => r.Medium))
             {
                 string indent = medium.Key == null ? "" : "    ";

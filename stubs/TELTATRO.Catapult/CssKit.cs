@@ -345,11 +345,11 @@ namespace TELTATRO.CssKit
         public string Medium { get; internal set; }
         public IEnumerable<CssRulesetItem> Rules => InMedium(null);
 
-        private IEnumerable<CssRulesetItem> InMedium(string medium) => _stylesheets.SelectMany(s => s.InMedium(medium)).ToList();
+        private List<CssRulesetItem> InMedium(string medium) => _stylesheets.SelectMany(s => s.InMedium(medium)).ToList();
 
         public CssMediaItem CollectAllMediaItems(string medium)
         {
-            var rules = InMedium(medium).ToList();
+            var rules = InMedium(medium);
             return rules.Count == 0 ? null : new CssMediaItem(rules);
         }
 

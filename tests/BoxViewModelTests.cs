@@ -211,6 +211,15 @@ namespace TELTATRO.CatapultResponsiveLayoutKit.Tests
             {
                 Assert.Equal("8.3333%", Saved(medium, "div.row > div:nth-child(3)", "width"));
             }
+
+            // A row that is a grid only on tablet has no stylesheet to write a cell rule to: the cell alone is added.
+            Open(TwoCellRow, "@media tablet { div.row { mc-grid-row: true; } }\n");
+            Run(FlareResponsiveLayoutCommands.SetTabletLayoutMode);
+            Select("//div[@class='row']/div[2]");
+            Run(FlareResponsiveLayoutCommands.AddCell);
+
+            Assert.Equal("A,B,Cell 3", Cells());
+            Assert.Null(Saved("tablet", "div.row > div:nth-child(3)", "width"));
         }
 
         [Fact]

@@ -791,7 +791,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
       if (cellStyle == null)
       {
         var cssStylesheet = layoutStyle.FindEditableStylesheet(ResponsiveLayoutStyle.GRID_ROW_PROPERTY, CollectEditableStylesheets());
-        var cssEditor = _boxView.AcquireCssEditor(cssStylesheet.SourceUrl);
+        var cssEditor = (cssStylesheet != null) ? _boxView.AcquireCssEditor(cssStylesheet.SourceUrl) : null;
 
         if (cssEditor != null)
         {

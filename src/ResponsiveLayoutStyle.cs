@@ -42,10 +42,10 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
 
 
 		public ResponsiveLayoutStyle(CssSelectorItem selector, CssComputedStylesheet computedStylesheet, XmlNode node, int maxColumns = 12) {
-			var r              = new CssRulesetItem(selector);
-			var matchingRulesI = computedStylesheet.FindRules(selector);
-			if (matchingRulesI != null && matchingRulesI.Any()) {
-				r = matchingRulesI.FirstOrDefault();
+			var r             = new CssRulesetItem(selector);
+			var matchingRules = computedStylesheet.FindRules(selector);
+			if (matchingRules != null && matchingRules.Any()) {
+				r = matchingRules.FirstOrDefault();
 			}
 
 			_rule               = r;
@@ -74,7 +74,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
 			_rowAfterProperties.Add("display", "table");
 			_rowAfterProperties.Add("clear", "both");
 
-			InitRowChildDivPropertes();
+			InitRowChildDivProperties();
 		}
 
 		private void InitCellStyles() {
@@ -107,7 +107,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit {
 			}
 		}
 
-		private void InitRowChildDivPropertes() {
+		private void InitRowChildDivProperties() {
 			var selector = new CssSelectorItem(RowChildDivSelectorString);
 			var left     = _computedStylesheet.Lookup(selector, "padding-left", convertUnits: false);
 			var right    = _computedStylesheet.Lookup(selector, "padding-right", convertUnits: false);

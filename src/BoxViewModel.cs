@@ -28,7 +28,7 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
     private bool _selectedColumnCentered;
     private bool _cellActive;
     private bool _autoSave;
-    private TELTATRO.XmlTextKit.BoxView _boxView;
+    private BoxView _boxView;
     private BoxSelection _currentSelection;
 
     static List<ValueDescription> __fluidGridColumns = new List<ValueDescription>() 
@@ -879,7 +879,6 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
 
       if (box != null)
       {
-        var node = box.SourceNode;
         layoutStyle = ResponsiveLayoutStyle.AcquireRowLayoutStyle(box.SourceNode, Stylesheet, out position);
       }
 
@@ -889,10 +888,10 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
         return true;
       }
 
-      var node2 = layoutStyle.SourceNode.ChildNodes[position];
+      var cellNode = layoutStyle.SourceNode.ChildNodes[position];
       var op = _boxView.StartOperation(cc.OperationName);
-      _boxView.ChangeTracker.AddRemoveNodeChange(op, _boxView.TrackChanges, node2);
-      _boxView.ChangeTracker.AddInsertNodeChange(op, _boxView.TrackChanges, layoutStyle.SourceNode, node2, position - 1, true, SelectNodeInstruction.KeepExisting);
+      _boxView.ChangeTracker.AddRemoveNodeChange(op, _boxView.TrackChanges, cellNode);
+      _boxView.ChangeTracker.AddInsertNodeChange(op, _boxView.TrackChanges, layoutStyle.SourceNode, cellNode, position - 1, true, SelectNodeInstruction.KeepExisting);
       op.Run();
       
       return true;
@@ -906,7 +905,6 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
 
       if (box != null)
       {
-        var node = box.SourceNode;
         layoutStyle = ResponsiveLayoutStyle.AcquireRowLayoutStyle(box.SourceNode, Stylesheet, out position);
       }
 
@@ -916,10 +914,10 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
         return true;
       }
 
-      var node2 = layoutStyle.SourceNode.ChildNodes[position];
+      var cellNode = layoutStyle.SourceNode.ChildNodes[position];
       var op = _boxView.StartOperation(cc.OperationName);
-      _boxView.ChangeTracker.AddRemoveNodeChange(op, _boxView.TrackChanges, node2);
-      _boxView.ChangeTracker.AddInsertNodeChange(op, _boxView.TrackChanges, layoutStyle.SourceNode, node2, position + 1, true, SelectNodeInstruction.KeepExisting);
+      _boxView.ChangeTracker.AddRemoveNodeChange(op, _boxView.TrackChanges, cellNode);
+      _boxView.ChangeTracker.AddInsertNodeChange(op, _boxView.TrackChanges, layoutStyle.SourceNode, cellNode, position + 1, true, SelectNodeInstruction.KeepExisting);
       op.Run();
       
       return true;
@@ -1055,13 +1053,13 @@ namespace TELTATRO.CatapultResponsiveLayoutKit
 
               for (int n = cellStyle.SourceNode.GetChildIndex() + 2; n <= layoutStyle.CellStyles.Count; n++)
               {
-                var cellStyle2 = layoutStyle.FindCellStyleByN(n);
+                var nextCellStyle = layoutStyle.FindCellStyleByN(n);
 
-                if (cellStyle2 != null)
+                if (nextCellStyle != null)
                 {
                   string oldChildSelector = layoutStyle.GenerateChildNString(n - 1);
-                  var renameOp = new RenameRuleCssEditorChange(medium, layoutStyle.PrimaryTag, cellStyle2.SelectorString, oldChildSelector, "complex", true, false);
-                  op.AddChange(renameOp);
+                  var renameChange = new RenameRuleCssEditorChange(medium, layoutStyle.PrimaryTag, nextCellStyle.SelectorString, oldChildSelector, "complex", true, false);
+                  op.AddChange(renameChange);
                 }
               }
             }
